@@ -1,0 +1,7 @@
+public enum MenuInterfaceState
+{
+    StartScreen,
+    Legal,
+    Credits,
+    ScreenNotYetImplemented
+}

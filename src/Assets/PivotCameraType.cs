@@ -1,0 +1,6 @@
+public enum PivotCameraType
+{
+    MasterCamera,
+    Landscape,
+    Cliff
+}

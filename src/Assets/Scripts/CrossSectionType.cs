@@ -1,0 +1,11 @@
+public enum CrossSectionType
+{
+	Dam,
+	Trench,
+	Viaduct,
+	ViaductDense,
+	Tunnel,
+	Invalid,
+	OnlyCut,
+	All
+}
