@@ -2119,6 +2119,7 @@ public class Railroad : Singleton<Railroad>
                 ComputeCurve();
                 CheckForObstacles();
                 BuildTrack(DO_RECOMPUTE_TRACK_INTERVALS | DO_APPLY_STRUCTURES);
+                Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.SelfIntersection, CurveIsAutoIntersecting());
                 break;
             case InputMode.Dig:
                 // Bring elevation down to relative zero
