@@ -97,6 +97,7 @@ public class Architect : Singleton<Architect>
             DeleteAllOldEngineeringStructures();
         mlObstacleSections = new List<ObstacleSection>();
         Singleton<Railroad>.Instance.DeleteElevationCorrections();
+        Singleton<SimpleEvaluator>.Instance.StructuresCost = 0;
 		CountStructures();
     }
 
@@ -663,7 +664,7 @@ public class Architect : Singleton<Architect>
 		Singleton<Railroad>.Instance.CorrectElevationAccordingToStructures();
 	}
 
-	void CountStructures()
+	public void CountStructures()
     {
 		miEmptyStructures = 0;
 		miBadStructures = 0;

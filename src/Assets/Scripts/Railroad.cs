@@ -1258,6 +1258,7 @@ public class Railroad : Singleton<Railroad>
         Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.CrossesSea, bCrossesSea);
         Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.SmallAngleRoad, bTooSharpAngleRoad);
         Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.SmallAngleRiver, bTooSharpAngleRain);
+        Singleton<Architect>.Instance.CountStructures();
     }
 
     //##################################################################################################################
