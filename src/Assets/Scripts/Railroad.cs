@@ -826,7 +826,8 @@ public class Railroad : Singleton<Railroad>
 
             // If in a dig/hide all mode with no digging done yet => do not color slopes
             if ((Singleton<IngameInterface>.Instance.InputMode == InputMode.HideAll)
-                || (Singleton<IngameInterface>.Instance.InputMode == InputMode.Dig))
+                || (Singleton<IngameInterface>.Instance.InputMode == InputMode.Dig)
+                || (Singleton<IngameInterface>.Instance.InputMode == InputMode.Calculating))
             {
                 if (Singleton<IngameInterface>.Instance.IsVirgin(InputMode.Dig))
                 {
