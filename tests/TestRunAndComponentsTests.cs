@@ -7,18 +7,41 @@ using Xunit;
 
 public class TestRunAndComponentsTests
 {
-    // The shortest player's path to Test: skip the introduction and the dig lesson with the thermos, OK the djinn's
-    // new buttons (Dig, Structures, then Test, unlocked while no structure is counted missing or wrong).
+    // A player's path to Test: the introduction skipped on the thermos, Dig (its lesson skipped) to raise the track over
+    // the road (an underpass needs 0.1; the track's own raise there would be too steep) and to dig a cut for the earth,
+    // Structures: a girder bridge over the river (track raised), an underpass under the road. Each djinn's word OKed (new
+    // buttons, the handles of the viaduct made over the road, the structures lesson, the Test button).
     private static void ReachTest()
     {
         Play.Game();
-        string[] aThermos = { "mouse 917 262", "down 0", "frames 1", "up 0", "frames 40" };
-        Play.Do(aThermos);
+        Thermos();
         Play.Do("click OK", "frames 2", "click Creuser", "frames 40");
-        Play.Do(aThermos);
-        Play.Do("click OK", "frames 40");
+        Thermos();
+        Play.Do("click OK", "frames 2");
+        Play.Do("mouseat 0.84 0.295 2.29", "frames 1", "down 0", "frames 1", "mouseat 0.84 0.395 2.29", "frames 1", "up 0", "frames 2");
+        Play.Do("mouseat -0.68 0.243 -2.47", "frames 1", "down 0", "frames 1", "mouseat -0.68 0.143 -2.47", "frames 1", "up 0", "frames 40");
+        Play.Do("click OK", "frames 2", "click Ouvrages", "frames 40", "click OK", "frames 2");
+        Architect architect = Singleton<Architect>.Instance;
+        ClickBubble(architect.ObstacleSections.Single(s => s.mObstacleType == ObstacleType.OverRiver));
+        Play.Do("click Choisir un ouvrage", "frames 1", "click mThumbnail_girder_bridge", "frames 15", "click Choisir", "frames 1");
+        Assert.True(Play.Shows("Relever la voie ?"));
+        Play.Do("click Oui", "frames 2");
+        ClickBubble(architect.ObstacleSections.Single(s => s.mObstacleType == ObstacleType.OverRoad));
+        Play.Do("click Choisir un ouvrage", "frames 1", "click mThumbnail_underpass", "frames 15", "click Choisir", "frames 40");
         Assert.True(Play.Shows("Cliquez sur <b><color=blue>Tester</color></b>"));
         Play.Do("click OK", "frames 2");
+    }
+
+    private static void Thermos()
+    {
+        Play.Do("mouse 917 262", "down 0", "frames 1", "up 0", "frames 40");
+    }
+
+    // As in StructuresTests: a click in the middle of the bubble drawn over the obstacle.
+    private static void ClickBubble(ObstacleSection section)
+    {
+        Vector3 v = Camera.main.WorldToScreenPoint(section.mvCenter);
+        Play.Do("mouse " + v.x + " " + (v.y + 32), "down 0", "frames 1", "up 0", "frames 1");
     }
 
     private static string Text(string strPattern)
@@ -35,9 +58,9 @@ public class TestRunAndComponentsTests
     public void TestRunsTheTrainSqueezedInTunnelsWithItsEvaluationUntilStop()
     {
         ReachTest();
-        // Dig the middle of the track down into a tunnel, then OK the djinn's word on the tunnel's handles.
-        Play.Do("mouseat -0.5 0.23 -1.4", "frames 2", "down 0", "frames 1", "mouseat -0.5 -0.1 -1.4", "frames 2", "up 0", "frames 40");
-        Play.Do("click OK", "frames 2", "click Tester", "frames 2");
+        // Back in Dig, dig the middle of the track down into a tunnel (the djinn told of the handles at the viaduct).
+        Play.Do("click Creuser", "frames 40", "mouseat -0.5 0.23 -1.4", "frames 2", "down 0", "frames 1", "mouseat -0.5 0.05 -1.4", "frames 2", "up 0", "frames 40");
+        Play.Do("click Tester", "frames 2");
 
         Assert.Matches(@"^\d+ km/h$", Play.Find("SpeedLabel").Single().Text);
         Assert.NotNull(GameObject.Find("Wheel0"));
