@@ -439,8 +439,8 @@ public static class Levels
         evaluator.mMoreCash = Tex("mMoreCash", 40, 80);
         evaluator.mMoneyBag = Tex("mMoneyBag", 24, 24);
         evaluator.mSkin = skin;
-        evaluator.mMayorPoitiers = MakeMayor("MayorPoitiers", "#character.mayor_poitiers", OnGround(1.0f, 4.0f));
-        evaluator.mMayorAngouleme = MakeMayor("MayorAngouleme", "#character.mayor_angouleme", OnGround(-1.0f, -4.0f));
+        evaluator.mMayorPoitiers = MakeMayor("MayorPoitiers", "#character.mayor_poitiers", OnGround(1.6f, 2.6f));
+        evaluator.mMayorAngouleme = MakeMayor("MayorAngouleme", "#character.mayor_angouleme", OnGround(-1.4f, -2.6f));
 
         // Djinn, far from the landscape, seen by its own camera
         Djinn djinn = new GameObject("Djinn").AddComponent<Djinn>();

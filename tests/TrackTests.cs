@@ -248,19 +248,23 @@ public class TrackTests
     {
         Play.Game();
         Thermos();
-        Play.Do("mouseat 1 0.3 4", "frames 2");
-        Assert.True(Play.Shows("Maire de Poitiers") && Play.Shows("maSmileysByMood[1]") && Play.Shows("près de chez nous"));
-        Play.Do("mouse 100 400", "frames 2");
-        Assert.False(Play.Shows("Maire de Poitiers"));
-        GameObject.Find("MayorPoitiers").transform.position = new Vector3(3.5f, 0.3f, -3f);
-        GameObject.Find("MayorAngouleme").transform.position = new Vector3(3.5f, 0.3f, 3f);
-        Play.Do("frames 2");
-        Assert.True(Eval.IsProblem(Problem.DoesntConnectCities) && Play.Shows("cercles bleus"));
+        Play.Do("click OK", "frames 40");
+        foreach (Character mayor in new[] { Eval.mMayorPoitiers, Eval.mMayorAngouleme })
+        {
+            MouseAt(mayor.transform.position + new Vector3(0, 0.1f, 0));
+            Play.Do("frames 2");
+            Assert.True(Play.Shows(mayor == Eval.mMayorPoitiers ? "Maire de Poitiers" : "Maire d'Angoulême"));
+            Assert.True(Play.Shows("maSmileysByMood[1]") && Play.Shows("près de chez nous"));
+        }
+        Drag(false, new Vector3(0.6f, 0.2f, 1.5f), new Vector3(-0.1f, 0.2f, 1.5f));
         Assert.Equal(Mood.Happy, Eval.mMayorAngouleme.Mood);
-        Drag(false, Track(3f), Track(3f, 0.3f));
+        MouseAt(Eval.mMayorPoitiers.transform.position + new Vector3(0, 0.1f, 0));
+        Play.Do("frames 2");
+        Assert.True(Play.Shows("Maire de Poitiers") && Play.Shows("maSmileysByMood[0]") && Play.Shows("bien trop loin"));
+        Assert.False(Eval.IsThereAnyProblem() || ModeButton("Creuser").Disabled);
+        Drag(false, new Vector3(-0.45f, 0.2f, -1.5f), new Vector3(0.25f, 0.2f, -1.5f));
         Assert.Equal(Mood.Unhappy, Eval.mMayorAngouleme.Mood);
-        Play.Do("mouseat 3.5 0.4 3", "frames 2");
-        Assert.True(Play.Shows("Maire d'Angoulême") && Play.Shows("maSmileysByMood[0]") && Play.Shows("bien trop loin"));
+        Assert.True(Eval.IsProblem(Problem.DoesntConnectCities) && Play.Shows("cercles bleus") && ModeButton("Creuser").Disabled);
     }
 
     // The angle signs: see ObstaclesAndTheirProblems
