@@ -11,8 +11,15 @@ public static class Levels
     public const string START_MENU = "StartMenu";
     public const string GAME = "Game04";
 
+    // The project's layers (Unity's tag and layer settings), from layer 8 on.
+    static readonly string[] LAYERS = { "Terrain", "Track", "Ghost", "LandscapeColliders", "Character", "Slider" };
+
     public static void Register()
     {
+        for (int i = 0; i < LAYERS.Length; i++)
+        {
+            Host.DefineLayer(8 + i, LAYERS[i]);
+        }
         Host.RegisterLevel(START_MENU, BuildStartMenu);
         Host.RegisterLevel(GAME, BuildGame04);
     }

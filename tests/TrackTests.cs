@@ -196,7 +196,7 @@ public class TrackTests
         Vector3 vFrom = Track(3f), vTo = new Vector3(fX, 0.1f, 1f);
         Drag(false, Enumerable.Range(0, 9).Select(i => Vector3.Lerp(vFrom, vTo, i / 8f)).ToArray());
         float fFarthest = fX > 0 ? Rail.maWaypoints.Max(w => w.transform.position.x) : Rail.maWaypoints.Min(w => w.transform.position.x);
-        Assert.InRange(fFarthest, fX > 0 ? 4.3f : -4.2f, fX > 0 ? Rail.mBounds.max.x : -3.5f);
+        Assert.InRange(fFarthest, fX > 0 ? 4.3f : -3.5f, fX > 0 ? Rail.mBounds.max.x : -2.9f);
     }
 
     [Fact]

@@ -35,13 +35,6 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope),
-                                      new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
         // A copy of the keys; setting replaces them all (sorted by time, stable).
         public Keyframe[] keys
         {

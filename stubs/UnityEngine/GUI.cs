@@ -11,24 +11,13 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
-        Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12,
-        ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16
+        MouseUp = 1, Repaint = 7, Layout = 8, Ignore = 11
     }
 
     public class Event
     {
         public static Event current { get; set; } = new Event();
         public EventType type { get; set; } = EventType.Ignore;
-        // Mouse position in GUI coordinates, relative to the current group (as in Unity).
-        public Vector2 mousePosition
-        {
-            get
-            {
-                Vector2 offset = GUIHost.Offset;
-                return new Vector2(GUIHost.Mouse.x - offset.x, GUIHost.Mouse.y - offset.y);
-            }
-        }
     }
 
     public class GUIContent
@@ -37,13 +26,10 @@ namespace UnityEngine
         public Texture image;
         public string tooltip = "";
 
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
         public GUIContent(Texture image) { this.image = image; }
         public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
         public GUIContent(Texture image, string tooltip) { this.image = image; this.tooltip = tooltip; }
-        public GUIContent(string text, Texture image, string tooltip) { this.text = text; this.image = image; this.tooltip = tooltip; }
     }
 
     public class GUIStyle
@@ -58,14 +44,14 @@ namespace UnityEngine
 
     public class GUISkin
     {
-        public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
-        public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
-        public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
-        public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea" };
-        public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
-        public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
-        public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
-        public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
+        public GUIStyle box { get; } = new GUIStyle { name = "box" };
+        public GUIStyle label { get; } = new GUIStyle { name = "label" };
+        public GUIStyle textField { get; } = new GUIStyle { name = "textfield" };
+        public GUIStyle textArea { get; } = new GUIStyle { name = "textarea" };
+        public GUIStyle button { get; } = new GUIStyle { name = "button" };
+        public GUIStyle toggle { get; } = new GUIStyle { name = "toggle" };
+        public GUIStyle window { get; } = new GUIStyle { name = "window" };
+        public GUIStyle scrollView { get; } = new GUIStyle { name = "scrollview" };
         public GUIStyle[] customStyles = new GUIStyle[0];
         public string name = "";
 
@@ -148,8 +134,6 @@ namespace UnityEngine
             GUIHost.Record("DrawTexture", new GUIContent(image), null, GUIHost.Absolute(position));
         }
 
-        public static void Label(Rect position, string text) { Label(position, new GUIContent(text), skin.label); }
-        public static void Label(Rect position, Texture image) { Label(position, new GUIContent(image), skin.label); }
         public static void Label(Rect position, GUIContent content) { Label(position, content, skin.label); }
         public static void Label(Rect position, string text, GUIStyle style) { Label(position, new GUIContent(text), style); }
         public static void Label(Rect position, Texture image, GUIStyle style) { Label(position, new GUIContent(image), style); }
@@ -158,17 +142,6 @@ namespace UnityEngine
             GUIHost.Record("Label", content, style, GUIHost.Absolute(position));
         }
 
-        public static void Box(Rect position, string text) { Box(position, new GUIContent(text), skin.box); }
-        public static void Box(Rect position, GUIContent content) { Box(position, content, skin.box); }
-        public static void Box(Rect position, string text, GUIStyle style) { Box(position, new GUIContent(text), style); }
-        public static void Box(Rect position, GUIContent content, GUIStyle style)
-        {
-            GUIHost.Record("Box", content, style, GUIHost.Absolute(position));
-        }
-
-        public static bool Button(Rect position, string text) { return Button(position, new GUIContent(text), skin.button); }
-        public static bool Button(Rect position, Texture image) { return Button(position, new GUIContent(image), skin.button); }
-        public static bool Button(Rect position, GUIContent content) { return Button(position, content, skin.button); }
         public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, new GUIContent(text), style); }
         public static bool Button(Rect position, Texture image, GUIStyle style) { return Button(position, new GUIContent(image), style); }
         public static bool Button(Rect position, GUIContent content, GUIStyle style)

@@ -28,8 +28,6 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         public static event Action<string> LevelLoaded;
         public static string LoadedLevelName { get; private set; } = "";
-        internal static int LoadedLevelIndex { get; private set; } = -1;
-        public static int FrameCount { get { return Time.frameCount; } }
         public static string CursorName { get; internal set; }
         public static List<string> Warnings { get; } = new List<string>();
         public static List<string> Errors { get; } = new List<string>();
@@ -48,6 +46,9 @@ namespace UnityEngine
 
         public static void LoadLevel(string name) { DoLoadLevel(name); }
 
+        // A layer of the project's settings (user layers 8 to 31), as in Unity's tag and layer manager.
+        public static void DefineLayer(int layer, string name) { LayerMask.sLayerNames[layer] = name; }
+
         internal static void RequestLoad(string name) { s_PendingLevel = name; }
 
         static void DoLoadLevel(string name)
@@ -63,7 +64,6 @@ namespace UnityEngine
                 if (!go.destroyed && go.transform.parentInternal == null && !go.keepOnLoad) DestroyGameObject(go);
             Compact();
             LoadedLevelName = name;
-            LoadedLevelIndex = index;
             s_Building = true;
             try { s_Levels[index].Value(); }
             catch (Exception e) { LogException(e, "level builder '" + name + "'"); }
@@ -442,7 +442,6 @@ namespace UnityEngine
             QuitRequested = false;
             LevelLoaded = null;
             LoadedLevelName = "";
-            LoadedLevelIndex = -1;
             CursorName = null;
             Warnings.Clear();
             Errors.Clear();
@@ -465,15 +464,12 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4, WindowsWebPlayer = 5,
-        WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsWebPlayer = 5, WindowsEditor = 7, LinuxPlayer = 13
     }
 
     public static class Application
     {
         public static void LoadLevel(string name) { Host.RequestLoad(name); }   // at the end of the frame
-        public static int loadedLevel { get { return Host.LoadedLevelIndex; } }
-        public static string loadedLevelName { get { return Host.LoadedLevelName; } }
         public static void Quit() { Host.QuitRequested = true; }
         public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
@@ -487,14 +483,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
-        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
+        F1 = 282, RightShift = 303, LeftShift = 304, Mouse0 = 323, Mouse2 = 325
     }
 
     // Mouse position in pixels, origin bottom-left. Host input is applied at the start of a frame;
@@ -514,9 +503,7 @@ namespace UnityEngine
         static int MouseOf(KeyCode key) { return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? key - KeyCode.Mouse0 : -1; }
         public static bool GetKey(KeyCode key) { return s_Keys.Contains(key) || GetMouseButton(MouseOf(key)); }
         public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key) || GetMouseButtonDown(MouseOf(key)); }
-        public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key) || GetMouseButtonUp(MouseOf(key)); }
         public static bool anyKey { get { return s_Keys.Count > 0 || s_Held[0] || s_Held[1] || s_Held[2]; } }
-        public static bool anyKeyDown { get { return s_KeysDown.Count > 0 || s_Down[0] || s_Down[1] || s_Down[2]; } }
         public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? s_Wheel : 0f; }
 
         internal static void SetMousePositionInternal(Vector3 position) { s_Mouse = position; }
@@ -557,29 +544,21 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.Error.WriteLine("[log] " + (message ?? "Null")); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message)
         {
             Console.Error.WriteLine("[warning] " + (message ?? "Null"));
             Host.Warnings.Add(message == null ? "Null" : message.ToString());
         }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message)
         {
             Console.Error.WriteLine("[error] " + (message ?? "Null"));
             Host.Errors.Add(message == null ? "Null" : message.ToString());
         }
-        public static void LogError(object message, Object context) { LogError(message); }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+    public enum CursorMode { Auto = 0 }
 
     public static class Cursor
     {

@@ -11,11 +11,9 @@ namespace UnityEngine
         internal float m_Distance;
         internal Collider m_Collider;
 
-        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public Vector3 point { get { return m_Point; } }
+        public Vector3 normal { get { return m_Normal; } }
         public Collider collider { get { return m_Collider; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
     }
 
     public class Collider : Component
@@ -26,16 +24,6 @@ namespace UnityEngine
 
         internal bool Usable { get { return !destroyed && m_Enabled && m_GameObject.activeInHierarchy; } }
 
-        public Bounds bounds
-        {
-            get
-            {
-                Vector3 min, max;
-                if (!TryGetWorldBounds(out min, out max)) return new Bounds(transform.position, Vector3.zero);
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();
@@ -43,21 +31,21 @@ namespace UnityEngine
             return Cast(ray.origin, ray.direction.normalized, maxDistance, out hitInfo);
         }
 
-        // dir is normalized; the closest hit within [0, maxDistance].
-        internal bool Cast(Vector3 origin, Vector3 dir, float maxDistance, out RaycastHit hit)
+        // dir is normalized; the closest hit within [0, maxDistance] of a sphere of that radius (0: a ray).
+        internal bool Cast(Vector3 origin, Vector3 dir, float maxDistance, out RaycastHit hit, float radius = 0)
         {
             hit = new RaycastHit();
             float t;
             Vector3 normal;
-            if (!CastLocal(origin, dir, maxDistance, out t, out normal)) return false;
-            hit.m_Point = origin + dir * t;
+            if (!CastLocal(origin, dir, maxDistance, radius, out t, out normal)) return false;
+            hit.m_Point = origin + dir * t - normal * radius;
             hit.m_Normal = normal;
             hit.m_Distance = t;
             hit.m_Collider = this;
             return true;
         }
 
-        internal virtual bool CastLocal(Vector3 origin, Vector3 dir, float maxDistance, out float t, out Vector3 normal)
+        internal virtual bool CastLocal(Vector3 origin, Vector3 dir, float maxDistance, float radius, out float t, out Vector3 normal)
         {
             t = 0; normal = Vector3.zero;
             return false;
@@ -70,20 +58,20 @@ namespace UnityEngine
         }
     }
 
-    // Oriented box (center, size in local space). A ray starting inside the box does not hit it.
+    // Oriented box (size in local space, centred on the transform). A ray starting inside the box does not hit it;
+    // a sphere is cast as a ray against the box grown by its radius.
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
 
-        internal override bool CastLocal(Vector3 origin, Vector3 dir, float maxDistance, out float t, out Vector3 normal)
+        internal override bool CastLocal(Vector3 origin, Vector3 dir, float maxDistance, float radius, out float t, out Vector3 normal)
         {
             t = 0; normal = Vector3.zero;
-            Affine inv = transform.LocalToWorld.Inverse();
+            Affine m = transform.LocalToWorld, inv = m.Inverse();
             Vector3 o = inv.MultiplyPoint(origin), d = inv.MultiplyVector(dir);   // same t as in world space
-            Vector3 c = center, s = size;
-            float[] lo = { c.x - Math.Abs(s.x) * 0.5f, c.y - Math.Abs(s.y) * 0.5f, c.z - Math.Abs(s.z) * 0.5f };
-            float[] hi = { c.x + Math.Abs(s.x) * 0.5f, c.y + Math.Abs(s.y) * 0.5f, c.z + Math.Abs(s.z) * 0.5f };
+            Vector3 s = size;
+            float[] hi = { Math.Abs(s.x) * 0.5f + radius / m.X.magnitude, Math.Abs(s.y) * 0.5f + radius / m.Y.magnitude, Math.Abs(s.z) * 0.5f + radius / m.Z.magnitude };
+            float[] lo = { -hi[0], -hi[1], -hi[2] };
             float[] oo = { o.x, o.y, o.z }, dd = { d.x, d.y, d.z };
             double tNear = double.NegativeInfinity, tFar = double.PositiveInfinity;
             int axis = -1;
@@ -118,7 +106,7 @@ namespace UnityEngine
             max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
             for (int i = 0; i < 8; i++)
             {
-                Vector3 p = m.MultiplyPoint(center + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z));
+                Vector3 p = m.MultiplyPoint(new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z));
                 min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
                 max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
             }
@@ -156,7 +144,7 @@ namespace UnityEngine
             }
         }
 
-        internal override bool CastLocal(Vector3 origin, Vector3 dir, float maxDistance, out float t, out Vector3 normal)
+        internal override bool CastLocal(Vector3 origin, Vector3 dir, float maxDistance, float radius, out float t, out Vector3 normal)
         {
             t = 0; normal = Vector3.zero;
             TriangleGrid grid = Grid;
@@ -365,19 +353,9 @@ namespace UnityEngine
         const float Infinity = float.PositiveInfinity;
         const int AllLayers = -1;
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Infinity, int layerMask = AllLayers)
-        {
-            RaycastHit hit;
-            return Closest(origin, direction, maxDistance, layerMask, out hit);
-        }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Infinity, int layerMask = AllLayers)
         {
             return Closest(origin, direction, maxDistance, layerMask, out hitInfo);
-        }
-        public static bool Raycast(Ray ray, float maxDistance = Infinity, int layerMask = AllLayers)
-        {
-            RaycastHit hit;
-            return Closest(ray.origin, ray.direction, maxDistance, layerMask, out hit);
         }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Infinity, int layerMask = AllLayers)
         {
@@ -398,27 +376,18 @@ namespace UnityEngine
             hits.Sort((a, b) => a.m_Distance.CompareTo(b.m_Distance));
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Infinity, int layerMask = AllLayers)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
-        }
 
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = AllLayers)
-        {
-            RaycastHit hit;
-            return Linecast(start, end, out hit, layerMask);
-        }
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = AllLayers)
         {
             Vector3 d = end - start;
             return Closest(start, d, d.magnitude, layerMask, out hitInfo);
         }
 
-        // Done as a raycast along the centre line.
+        // Against mesh colliders, a raycast along the centre line.
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,
                                       float maxDistance = Infinity, int layerMask = AllLayers)
         {
-            return Closest(origin, direction, maxDistance, layerMask, out hitInfo);
+            return Closest(origin, direction, maxDistance, layerMask, out hitInfo, radius);
         }
 
         static IEnumerable<Collider> Candidates(int layerMask)
@@ -431,7 +400,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Closest(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, out RaycastHit hitInfo)
+        static bool Closest(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, out RaycastHit hitInfo, float radius = 0)
         {
             hitInfo = new RaycastHit();
             Vector3 dir = direction.normalized;
@@ -443,7 +412,7 @@ namespace UnityEngine
                 Collider c = list[i];
                 if ((layerMask & (1 << c.m_GameObject.layer)) == 0 || !c.Usable) continue;
                 RaycastHit hit;
-                if (c.Cast(origin, dir, found ? hitInfo.m_Distance : maxDistance, out hit) && (!found || hit.m_Distance < hitInfo.m_Distance))
+                if (c.Cast(origin, dir, found ? hitInfo.m_Distance : maxDistance, out hit, radius) && (!found || hit.m_Distance < hitInfo.m_Distance))
                 {
                     hitInfo = hit;
                     found = true;
