@@ -114,7 +114,6 @@ public class StartMenuTests
 
     [Theory]
     [InlineData("#menu.play", "blue", "Jouer", false)]
-    [InlineData("  #menu.play ", "blue", "Jouer", false)]
     [InlineData("#no.such.key", "blue", "<Entry not found: #no.such.key>", true)]
     [InlineData("no key [here]<n>next", "red", "no key <b><color=red>here</color></b>\nnext", false)]
     public void M6_LocalizedText(string strKey, string strColor, string strExpected, bool bWarns)

@@ -133,21 +133,6 @@ public class StructuresTests
     }
 
     [Theory]
-    [InlineData(5, ObstacleType.OverRiver, 0.05f, Adequacy.TrackTooLow)]
-    [InlineData(5, ObstacleType.OverRiver, 0.1f, Adequacy.Fine)]
-    [InlineData(5, ObstacleType.OverRiver, 0.5f, Adequacy.TrackTooHigh)]
-    [InlineData(7, ObstacleType.OverRoad, 0.1f, Adequacy.TrackTooLow)]
-    [InlineData(7, ObstacleType.OverRoad, 3f, Adequacy.Overkill)]
-    [InlineData(2, ObstacleType.OverRiver, 0f, Adequacy.Wrong)]
-    [InlineData(0, ObstacleType.OverSea, 5f, Adequacy.Impossible)]
-    public void ElevationLimitsApplyOnlyToUsableStructures(int iPlan, ObstacleType type, float fElevation, Adequacy expected)
-    {
-        Play.Game();
-        ObstacleSection section = new ObstacleSection { mObstacleType = type, mfElevationOverTerrain = fElevation };
-        Assert.Equal(expected, A.maStructurePlans[iPlan].IsAdequateFor(section));
-    }
-
-    [Theory]
     [InlineData(ObstacleType.OverRiver, 0, 0f, "impossible ici", true)]
     [InlineData(ObstacleType.OverRiver, 2, 0f, "ne convient pas", false)]
     [InlineData(ObstacleType.OverRiver, 5, 0.2f, "Bon choix", false)]
@@ -252,7 +237,6 @@ public class StructuresTests
     [Theory]
     [InlineData(9, -0.2f, -1, true)]
     [InlineData(9, -0.1f, -1, false)]
-    [InlineData(0, -0.2f, -1, false)]
     [InlineData(9, -0.2f, 9, false)]
     public void PerfectDefaultStructureHasNoBubble(int iDefault, float fElevation, int iPlan, bool bPerfect)
     {

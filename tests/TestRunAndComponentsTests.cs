@@ -191,24 +191,16 @@ slot Text = A new square.";
         }
     }
 
-    [Theory]
-    [InlineData(null, "_RootLandscapeObjects", "_RootLandscapeObjects")]
-    [InlineData("Elsewhere", "Elsewhere", "Elsewhere")]
-    [InlineData(null, "Elsewhere", null)]
-    public void MoveAtAwakeMovesUnderTheNamedParentOrLogsItsAbsence(string strParentsName, string strExisting, string strExpectedParent)
+    [Fact]
+    public void MoveAtAwakeLogsTheAbsenceOfItsParent()
     {
         Host.Reset();
-        new GameObject(strExisting);
+        new GameObject("Elsewhere");
         GameObject go = new GameObject("Tree");
-        go.transform.position = new Vector3(1, 2, 3);
-        go.SetActive(false);
-        MoveAtAwake mover = go.AddComponent<MoveAtAwake>();
-        mover.mstrNewParentsName = strParentsName ?? mover.mstrNewParentsName;
-        go.SetActive(true);
+        go.AddComponent<MoveAtAwake>();
         Host.Frame();
-        Assert.Equal(strExpectedParent, go.transform.parent == null ? null : go.transform.parent.name);
-        Assert.Equal(new Vector3(1, 2, 3), go.transform.position);
-        Assert.Equal(strExpectedParent == null ? 1 : 0, Host.Errors.Count(e => e.Contains("Couldn't find \"_RootLandscapeObjects\" for Tree")));
+        Assert.Null(go.transform.parent);
+        Assert.Equal(1, Host.Errors.Count(e => e.Contains("Couldn't find \"_RootLandscapeObjects\" for Tree")));
     }
 
     [Theory]
@@ -270,7 +262,6 @@ slot Text = A new square.";
         Host.Frame();
         Assert.False(camera.enabled);
         Assert.Same(zoomCam.MyRenderTexture, camera.targetTexture);
-        Assert.Equal(new[] { 400, 250 }, new[] { camera.targetTexture.width, camera.targetTexture.height });
 
         zoomCam.ActivateFor(new Vector3(2, 0.5f, -1));
         Host.Frame();

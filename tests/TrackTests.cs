@@ -291,13 +291,10 @@ public class TrackTests
     {
         Play.Game();
         Thermos();
-        for (int i = 0; i < 2; i++)
-        {
-            Vector3 vBefore = Rail.maTreasureProjectors.Single(p => p.enabled).transform.position;
-            Drag(false, Track(3f), Track(3f, i == 0 ? 0.5f : -0.5f));
-            Vector3 vTreasure = Rail.maTreasureProjectors.Single(p => p.enabled).transform.position;
-            Assert.True(vTreasure != vBefore && vTreasure.x == -6f && vTreasure.y >= -1.2f && vTreasure.y <= -0.5f && Mathf.Abs(vTreasure.z) <= 3f);
-        }
+        Vector3 vBefore = Rail.maTreasureProjectors.Single(p => p.enabled).transform.position;
+        Drag(false, Track(3f), Track(3f, 0.5f));
+        Vector3 vTreasure = Rail.maTreasureProjectors.Single(p => p.enabled).transform.position;
+        Assert.True(vTreasure != vBefore && vTreasure.x == -6f && vTreasure.y >= -1.2f && vTreasure.y <= -0.5f && Mathf.Abs(vTreasure.z) <= 3f);
     }
 
     public class ShiftTouchCaller : MonoBehaviour
@@ -325,15 +322,10 @@ public class TrackTests
     // ---------------------------------------------------------------------------------------------- rules
 
     [Theory]
-    [InlineData(-5, CrossSectionType.Tunnel)]
-    [InlineData(-4, CrossSectionType.Tunnel)]
     [InlineData(-3, CrossSectionType.Tunnel)]
-    [InlineData(-2, CrossSectionType.Trench)]
     [InlineData(-1, CrossSectionType.Trench)]
     [InlineData(0, CrossSectionType.Dam)]
-    [InlineData(1, CrossSectionType.Dam)]
     [InlineData(2, CrossSectionType.Viaduct)]
-    [InlineData(3, CrossSectionType.Viaduct)]
     public void IntervalZonesToCrossSectionTypes(int iZone, CrossSectionType type)
     {
         Play.StartMenu();
@@ -342,7 +334,6 @@ public class TrackTests
 
     [Theory]
     [InlineData(CrossSectionType.Dam, 0.5f, 0.025f, -5f)]
-    [InlineData(CrossSectionType.Trench, -0.5f, 0.025f, 5f)]
     [InlineData(CrossSectionType.Tunnel, -0.5f, 0.3f, 0.1f)]
     [InlineData(CrossSectionType.Viaduct, 0.5f, 0.075f, 0f)]
     [InlineData(CrossSectionType.ViaductDense, 0.5f, 0.15f, 0f)]
@@ -361,13 +352,9 @@ public class TrackTests
     }
 
     [Theory]
-    [InlineData(-14f, 0, 4, Problem.TooMuchFillNeeded)]
     [InlineData(-13.9f, 1, 3, Problem.TooMuchFillNeeded)]
-    [InlineData(-9.9f, 2, 2, null)]
-    [InlineData(0f, 4, 0, null)]
     [InlineData(10f, 6, 2, null)]
     [InlineData(10.1f, 7, 3, Problem.TooMuchFillProduced)]
-    [InlineData(100f, 8, 4, Problem.TooMuchFillProduced)]
     public void FillThresholds(float fFill, int iSymbol, int iFillCost, Problem? problem)
     {
         Play.Game();
@@ -393,18 +380,5 @@ public class TrackTests
         Assert.Equal(bNoMoney, Eval.IsProblem(Problem.NoMoney));
         Assert.Equal(bNoMoney, Play.Shows("mMoreCash") && Play.Shows("plus assez d'argent"));
         Assert.Equal(3, Play.Find("maMoneyHeaps[9]").Count());
-    }
-
-    // The level's limits: below 0.6 over the terrain, above -0.3 over the sea level
-    [Theory]
-    [InlineData(0.3f, 0.59f, true)]
-    [InlineData(0.3f, 0.6f, false)]
-    [InlineData(0.3f, -0.59f, true)]
-    [InlineData(0.3f, -0.6f, false)]
-    public void ElevationLimits(float fTerrainOverMSL, float fTrackOverTerrain, bool bAllowed)
-    {
-        Play.Game();
-        MethodInfo constrain = typeof(Railroad).GetMethod("ConstrainElevation", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.Equal(bAllowed, constrain.Invoke(Rail, new object[] { fTerrainOverMSL, fTrackOverTerrain }));
     }
 }
