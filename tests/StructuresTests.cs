@@ -255,6 +255,21 @@ public class StructuresTests
         Assert.Equal(bPerfect || iPlan != -1 ? 1 : 2, A.EmptyStructures);
     }
 
+    // The track dug to a trench up to the second half of the road, left on the ground after it: the road's type is the trench's
+    [Fact]
+    public void ObstacleTakesTheCrossSectionTypeAtItsCentre()
+    {
+        QuickStructures();
+        Railroad railroad = Singleton<Railroad>.Instance;
+        ObstacleSection road = Section(ObstacleType.OverRoad);
+        float fStep = (road.ArcLengthCenter + road.mfArcLengthEnd) / 2 / railroad.mfTotalArcLength;
+        railroad.mCurve01_TrackOverTerrain = new AnimationCurve(new Keyframe(0, -0.05f), new Keyframe(fStep, -0.05f), new Keyframe(fStep + 0.001f, 0), new Keyframe(1, 0));
+        railroad.BuildTrack(Railroad.DO_RECOMPUTE_TRACK_INTERVALS);
+        railroad.CheckForObstacles();
+        Assert.Equal(CrossSectionType.Trench, Section(ObstacleType.OverRoad).mOriginalCrossSectionType);
+        Assert.Equal(A.miDefaultPlanTrench, Section(ObstacleType.OverRoad).miDefaultStructureIndex);
+    }
+
     [Fact]
     public void WrongStructureIsCountedAndUndoRemovesThemAll()
     {

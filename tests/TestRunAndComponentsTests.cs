@@ -130,7 +130,7 @@ public class TestRunAndComponentsTests
         Play.Do("click Tester", "frames 2");
         SimpleEvaluator evaluator = Singleton<SimpleEvaluator>.Instance;
         int iScore = Number(@"^Points : (\d+) - ");
-        int iExpected = (evaluator.mMayorAngouleme.IsNearTrack ? 1000 : 0) + (evaluator.mMayorPoitiers.IsNearTrack ? 1 : 0)
+        int iExpected = (evaluator.mMayorAngouleme.IsNearTrack ? 1000 : 0) + (evaluator.mMayorPoitiers.IsNearTrack ? 1000 : 0)
             + Mathf.FloorToInt(-Mathf.Log(evaluator.RideTime / 150f) * 10000f) + 20 * Mathf.Max(0, 30 - evaluator.TotalCostsRounded);
         Assert.Equal(iExpected, iScore);
 

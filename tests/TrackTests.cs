@@ -109,7 +109,7 @@ public class TrackTests
         Assert.True(Ui.UnlockedShift);
     }
 
-    // A click on the thermos at any step of the introduction ends it with the Move button
+    // A click on the thermos at any step of the introduction ends it with the Move button and Shift unlocked
     [Theory]
     [InlineData(0)]
     [InlineData(1)]
@@ -129,6 +129,7 @@ public class TrackTests
         Assert.Equal(Djinn.DjinState.Neutral, TheDjinn.meState);
         Assert.Equal(1, Ui.UnlockedButtons);
         Assert.Equal(InputMode.Move, Ui.InputMode);
+        Assert.True(Ui.UnlockedShift);
     }
 
     [Fact]
@@ -261,7 +262,7 @@ public class TrackTests
         MouseAt(Eval.mMayorPoitiers.transform.position + new Vector3(0, 0.1f, 0));
         Play.Do("frames 2");
         Assert.True(Play.Shows("Maire de Poitiers") && Play.Shows("maSmileysByMood[0]") && Play.Shows("bien trop loin"));
-        Assert.False(Eval.IsThereAnyProblem() || ModeButton("Creuser").Disabled);
+        Assert.True(Eval.IsProblem(Problem.DoesntConnectCities) && Play.Shows("cercles bleus") && ModeButton("Creuser").Disabled);
         Drag(false, new Vector3(-0.45f, 0.2f, -1.5f), new Vector3(0.25f, 0.2f, -1.5f));
         Assert.Equal(Mood.Unhappy, Eval.mMayorAngouleme.Mood);
         Assert.True(Eval.IsProblem(Problem.DoesntConnectCities) && Play.Shows("cercles bleus") && ModeButton("Creuser").Disabled);

@@ -286,6 +286,7 @@ public class Djinn : Singleton<Djinn>
 				meState = DjinState.Neutral;
 				Disappear();
 				UnlockFirstButton();
+				Singleton<IngameInterface>.Instance.UnlockedShift = true;
 			}
 			break;
 		case DjinState.TutorialA5:

@@ -979,7 +979,7 @@ public class Railroad : Singleton<Railroad>
             const int ITERATION_TO_LINK_COLLIDERS = 10;
             if (i > 0 && i % ITERATION_TO_LINK_COLLIDERS == 0 && !bPreviewMode)
             {
-                aCrossSection[i - ITERATION_TO_LINK_COLLIDERS].LinkDeformationColliderTo(newCrossSection);
+                aCrossSection[aCrossSection.Count - 1 - ITERATION_TO_LINK_COLLIDERS].LinkDeformationColliderTo(newCrossSection);
             }
         }
 
@@ -1213,7 +1213,7 @@ public class Railroad : Singleton<Railroad>
                 }
                 newObstacleSection.mvCenter += Vector3.up * 0.1f;
 
-                newObstacleSection.mOriginalCrossSectionType = i < mlCrossSectionTypesPerSegment.Count ? mlCrossSectionTypesPerSegment[i] : CrossSectionType.Invalid;
+                newObstacleSection.mOriginalCrossSectionType = (newObstacleSection.miCenterSegmentIndex + i) / 2 < mlCrossSectionTypesPerSegment.Count ? mlCrossSectionTypesPerSegment[(newObstacleSection.miCenterSegmentIndex + i) / 2] : CrossSectionType.Invalid;
                 newObstacleSection.mfElevationOverTerrain = fRailAltitudeOverTerrain;
 
                 // Average segment information

@@ -24,7 +24,7 @@ public class Localized : Singleton<Localized>
 				string strKey = arrCells[COLUMN_KEY].Trim();
 				if (strKey.StartsWith("#")) // If it is a localized entry and not a comment, feed the hastable
 				{
-					string strText = arrCells[COLUMN_TEXT];
+					string strText = arrCells[COLUMN_TEXT].TrimEnd('\r');
 					mhDictionary[strKey] = strText;
 				}
 			}

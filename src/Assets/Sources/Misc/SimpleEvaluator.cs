@@ -114,7 +114,7 @@ public class SimpleEvaluator : Singleton<SimpleEvaluator> {
     }
     
     void Update() {
-        SetProblem(ProblemType.DoesntConnectCities, ! mMayorAngouleme.IsNearTrack && ! mMayorPoitiers.IsNearTrack);
+        SetProblem(ProblemType.DoesntConnectCities, ! mMayorAngouleme.IsNearTrack || ! mMayorPoitiers.IsNearTrack);
     }
     
     public void SetProblem(ProblemType type, bool bIsProblem) {
@@ -184,6 +184,7 @@ public class SimpleEvaluator : Singleton<SimpleEvaluator> {
         set {
             mfGeneratedFill = value;
             UpdateFillSymbolAndCost();
+            SetProblem(ProblemType.NoMoney, TotalCostsRounded > MAX_CASH);
         }
     }
     
@@ -262,7 +263,7 @@ public class SimpleEvaluator : Singleton<SimpleEvaluator> {
             GUILayout.Label(mMoneyBag, mSkin.FindStyle("Info"));
             GUILayout.EndHorizontal();
             
-            int bonusScore = (mMayorAngouleme.IsNearTrack ? 1000 : 0) + (mMayorPoitiers.IsNearTrack ? 1 : 0);
+            int bonusScore = (mMayorAngouleme.IsNearTrack ? 1000 : 0) + (mMayorPoitiers.IsNearTrack ? 1000 : 0);
             int rideTime = mfTotalRideTime > 150.0f? 0 : Mathf.FloorToInt(-Mathf.Log(mfTotalRideTime / 150.0f) * 10000.0f);
             int warnings = -iProblemCount * 1000;
             int structures = -Singleton<Architect>.Instance.EmptyStructures * 2000 - Singleton<Architect>.Instance.BadStructures * 2000;
