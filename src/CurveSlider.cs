@@ -79,17 +79,17 @@ public class CurveSlider : MonoBehaviour
 			}
 			else
 			{
-				Plane sakuraCardCaptorPlane = 
+				Plane dragPlane = 
 					new Plane(Camera.main.transform.forward, mvDraggingStartPosition);
-				Ray sakuraCardCaptorRay =
+				Ray mouseRay =
 					Camera.main.ScreenPointToRay(Input.mousePosition);
 				
-				float fRayCaptureSakuraCardsTime;
-				if (sakuraCardCaptorPlane.Raycast(sakuraCardCaptorRay, 
-				                                  out fRayCaptureSakuraCardsTime))
+				float fRayDistance;
+				if (dragPlane.Raycast(mouseRay, 
+				                      out fRayDistance))
 				{
 					Vector3 vMouseIntersection = 
-						sakuraCardCaptorRay.GetPoint(fRayCaptureSakuraCardsTime);
+						mouseRay.GetPoint(fRayDistance);
 					
 					Debug.DrawLine(mvDraggingStartPosition, vMouseIntersection, Color.cyan, 1.0f);
 					
