@@ -113,8 +113,8 @@ public class CrossSection
 		Vector3 up = Vector3.up * vRight.magnitude;
 		R1 = customMeshTrack.AddVertex(position - vRight * fScale);
 		R2 = customMeshTrack.AddVertex(position + vRight * fScale);
-		R1.SetUV((float)iIndex * 0.1f, 0.75f);
-		R2.SetUV((float)iIndex * 0.1f, 1f);
+		R1.SetUV(iIndex * 0.1f, 0.75f);
+		R2.SetUV(iIndex * 0.1f, 1f);
 		float d = Mathf.Abs(fElevationOverTerrain) * 10f;
 		if (mType == CrossSectionType.Dam)
 		{
@@ -176,24 +176,24 @@ public class CrossSection
 		H11.SetUV(0f, 0.5f);
 		H12.SetUV(1f, 0.5f);
 		H13.SetUV(1f, 0.75f);
-		C1 = customMeshTrack.AddVertex(R1.mvPos - 0.01f * fScale * Vector3.up);
+		C1 = customMeshTrack.AddVertex(R1.mvPos - BRIDGE_THICKNESS * fScale * Vector3.up);
 		C2 = customMeshTrack.AddVertex(R1);
 		C3 = customMeshTrack.AddVertex(R2);
-		C4 = customMeshTrack.AddVertex(R2.mvPos - 0.01f * fScale * Vector3.up);
+		C4 = customMeshTrack.AddVertex(R2.mvPos - BRIDGE_THICKNESS * fScale * Vector3.up);
 		C1.SetUV(iIndex, 0.375f);
 		C2.SetUV(iIndex, 0.5f);
 		C3.SetUV(iIndex, 0.5f);
 		C4.SetUV(iIndex, 0.375f);
-		Vector3 position2 = Vector3.Lerp(C1.mvPos, C4.mvPos, 0.2f);
-		Vector3 position3 = Gravity.GlueToGround(position2) - 0.01f * Vector3.up;
-		P1 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (-vRight - vForward));
-		P2 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (-vRight - vForward));
-		P3 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (-vRight + vForward));
-		P4 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (-vRight + vForward));
-		P5 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (vRight + vForward));
-		P6 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (vRight + vForward));
-		P7 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (vRight - vForward));
-		P8 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (vRight - vForward));
+		Vector3 vPillarTop = Vector3.Lerp(C1.mvPos, C4.mvPos, PILLAR_POSITION);
+		Vector3 vPillarBase = Gravity.GlueToGround(vPillarTop) - 0.01f * Vector3.up;
+		P1 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (-vRight - vForward));
+		P2 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (-vRight - vForward));
+		P3 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (-vRight + vForward));
+		P4 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (-vRight + vForward));
+		P5 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (vRight + vForward));
+		P6 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (vRight + vForward));
+		P7 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (vRight - vForward));
+		P8 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (vRight - vForward));
 		P1.SetUV(0f, 0.375f);
 		P2.SetUV(0f, 0.5f);
 		P3.SetUV(0.25f, 0.375f);
@@ -202,16 +202,16 @@ public class CrossSection
 		P6.SetUV(0f, 0.5f);
 		P7.SetUV(0.25f, 0.375f);
 		P8.SetUV(0.25f, 0.5f);
-		position2 = Vector3.Lerp(C1.mvPos, C4.mvPos, 0.8f);
-		position3 = Gravity.GlueToGround(position2) - 0.1f * Vector3.up;
-		Q1 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (-vRight - vForward));
-		Q2 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (-vRight - vForward));
-		Q3 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (-vRight + vForward));
-		Q4 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (-vRight + vForward));
-		Q5 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (vRight + vForward));
-		Q6 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (vRight + vForward));
-		Q7 = customMeshTrack.AddVertex(position3 + 0.25f * fScale * (vRight - vForward));
-		Q8 = customMeshTrack.AddVertex(position2 + 0.25f * fScale * (vRight - vForward));
+		vPillarTop = Vector3.Lerp(C1.mvPos, C4.mvPos, 1f - PILLAR_POSITION);
+		vPillarBase = Gravity.GlueToGround(vPillarTop) - 0.1f * Vector3.up;
+		Q1 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (-vRight - vForward));
+		Q2 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (-vRight - vForward));
+		Q3 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (-vRight + vForward));
+		Q4 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (-vRight + vForward));
+		Q5 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (vRight + vForward));
+		Q6 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (vRight + vForward));
+		Q7 = customMeshTrack.AddVertex(vPillarBase + PILLAR_HALF_THICKNESS * fScale * (vRight - vForward));
+		Q8 = customMeshTrack.AddVertex(vPillarTop + PILLAR_HALF_THICKNESS * fScale * (vRight - vForward));
 		Q1.SetUV(0f, 0.375f);
 		Q2.SetUV(0f, 0.5f);
 		Q3.SetUV(0.25f, 0.375f);
@@ -230,8 +230,8 @@ public class CrossSection
 		T2.SetUV(0f, 0f);
 		T3.SetUV(0.5f, 0f);
 		T4.SetUV(0.5f, 0.25f);
-		T5.SetUV(0.51f + (float)(iIndex % 2) * 0.48f, 0.25f);
-		T6.SetUV(0.51f + (float)(iIndex % 2) * 0.48f, 0f);
+		T5.SetUV(0.51f + (iIndex % 2) * 0.48f, 0.25f);
+		T6.SetUV(0.51f + (iIndex % 2) * 0.48f, 0f);
 		if (mType == CrossSectionType.Dam)
 		{
 			M1 = customMeshMask.AddVertex(T1);
@@ -244,34 +244,34 @@ public class CrossSection
 			M2 = customMeshMask.AddVertex(Vector3.Lerp(S1.mvPos, S4.mvPos, 0.5f) + 0.03f * Vector3.up);
 			M3 = customMeshMask.AddVertex(H2);
 		}
-		G1 = customMeshGhost.AddVertex(position - vRight * fScale * 0.5f);
-		G2 = customMeshGhost.AddVertex(position + vRight * fScale * 0.5f);
+		G1 = customMeshGhost.AddVertex(position - vRight * fScale * GHOST_HALF_THICKNESS);
+		G2 = customMeshGhost.AddVertex(position + vRight * fScale * GHOST_HALF_THICKNESS);
 		G1.SetUV(iIndex % 2, 0f);
 		G2.SetUV(iIndex % 2, 1f);
-		G3 = customMeshGhost.AddVertex(position - up * fScale * 0.5f);
-		G4 = customMeshGhost.AddVertex(position + up * fScale * 0.5f);
+		G3 = customMeshGhost.AddVertex(position - up * fScale * GHOST_HALF_THICKNESS);
+		G4 = customMeshGhost.AddVertex(position + up * fScale * GHOST_HALF_THICKNESS);
 		G3.SetUV(iIndex % 2, 0f);
 		G4.SetUV(iIndex % 2, 1f);
 		L1 = customMeshLandscapeTrackStrip.AddVertex(Gravity.GlueToGround(vGroundCenter - vRight * fScale * 1.1f));
 		L2 = customMeshLandscapeTrackStrip.AddVertex(Gravity.GlueToGround(vGroundCenter + vRight * fScale));
-		L1.SetUV(0.5f - L1.mvPos.x / 10f, 0.5f - L1.mvPos.z / 10f);
-		L2.SetUV(0.5f - L2.mvPos.x / 10f, 0.5f - L2.mvPos.z / 10f);
+		L1.SetUV(0.5f - L1.mvPos.x / LANDSCAPE_SIDE_LENGTH, 0.5f - L1.mvPos.z / LANDSCAPE_SIDE_LENGTH);
+		L2.SetUV(0.5f - L2.mvPos.x / LANDSCAPE_SIDE_LENGTH, 0.5f - L2.mvPos.z / LANDSCAPE_SIDE_LENGTH);
 		V1 = customMeshVerticalCut.AddVertex(L2);
-		V2 = customMeshVerticalCut.AddVertex(R2.mvPos + Vector3.up * 0.12f);
+		V2 = customMeshVerticalCut.AddVertex(R2.mvPos + Vector3.up * TUNNEL_HEIGHT);
 		V3 = customMeshVerticalCut.AddVertex(R2);
-		V4 = customMeshVerticalCut.AddVertex(new Vector3(G2.mvPos.x, -0.54999995f, G2.mvPos.z));
+		V4 = customMeshVerticalCut.AddVertex(new Vector3(G2.mvPos.x, UNDERGROUND_DEPTH + MOLTEN_CORE_THICKNESS, G2.mvPos.z));
 		V5 = customMeshVerticalCut.AddVertex(V4);
-		V6 = customMeshVerticalCut.AddVertex(new Vector3(G2.mvPos.x, -1.55f, G2.mvPos.z));
-		V1.SetUV(0.2f, (V1.mvPos.y - -1.55f) / 1f);
-		V2.SetUV(0.2f, (V2.mvPos.y - -1.55f) / 1f);
-		V3.SetUV(0.2f, (V3.mvPos.y - -1.55f) / 1f);
-		V4.SetUV(0.2f, (V4.mvPos.y - -1.55f) / 1f);
+		V6 = customMeshVerticalCut.AddVertex(new Vector3(G2.mvPos.x, UNDERGROUND_DEPTH, G2.mvPos.z));
+		V1.SetUV(0.2f, (V1.mvPos.y - UNDERGROUND_DEPTH) / MOLTEN_CORE_THICKNESS);
+		V2.SetUV(0.2f, (V2.mvPos.y - UNDERGROUND_DEPTH) / MOLTEN_CORE_THICKNESS);
+		V3.SetUV(0.2f, (V3.mvPos.y - UNDERGROUND_DEPTH) / MOLTEN_CORE_THICKNESS);
+		V4.SetUV(0.2f, (V4.mvPos.y - UNDERGROUND_DEPTH) / MOLTEN_CORE_THICKNESS);
 		V5.SetUV(0.7f, 0.95f);
 		V6.SetUV(0.7f, 0.05f);
-		D1 = customMeshDeformationCollider.AddVertex(position + Vector3.up * 0.1f);
-		D2 = customMeshDeformationCollider.AddVertex(position - Vector3.up * 0.1f);
-		D3 = customMeshDeformationCollider.AddVertex(position - Vector3.right * 0.1f);
-		D4 = customMeshDeformationCollider.AddVertex(position + Vector3.right * 0.1f);
+		D1 = customMeshDeformationCollider.AddVertex(position + Vector3.up * DEFORMATION_COLLIDER_HALF_HEIGHT);
+		D2 = customMeshDeformationCollider.AddVertex(position - Vector3.up * DEFORMATION_COLLIDER_HALF_HEIGHT);
+		D3 = customMeshDeformationCollider.AddVertex(position - Vector3.right * DEFORMATION_COLLIDER_HALF_WIDTH);
+		D4 = customMeshDeformationCollider.AddVertex(position + Vector3.right * DEFORMATION_COLLIDER_HALF_WIDTH);
 	}
 
 	public CrossSection(CrossSectionType type, CustomMesh customMeshGhost, Vector3 vGroundCenter, float fElevationOverTerrain, float fElevationOverMSN, Vector3 vForward, Vector3 vRight, int iIndex)
@@ -285,10 +285,10 @@ public class CrossSection
 		mfElevationOverMSN = fElevationOverMSN;
 		miIndex = iIndex;
 		Vector3 up = Vector3.up * vRight.magnitude;
-		G1 = customMeshGhost.AddVertex(position - vRight * 0.5f);
-		G2 = customMeshGhost.AddVertex(position + vRight * 0.5f);
-		G3 = customMeshGhost.AddVertex(position - up * 0.5f);
-		G4 = customMeshGhost.AddVertex(position + up * 0.5f);
+		G1 = customMeshGhost.AddVertex(position - vRight * GHOST_HALF_THICKNESS);
+		G2 = customMeshGhost.AddVertex(position + vRight * GHOST_HALF_THICKNESS);
+		G3 = customMeshGhost.AddVertex(position - up * GHOST_HALF_THICKNESS);
+		G4 = customMeshGhost.AddVertex(position + up * GHOST_HALF_THICKNESS);
 	}
 
 	public void SetColor(Color color)
@@ -374,7 +374,7 @@ public class CrossSection
 				}
 				break;
 			case CrossSectionType.Tunnel:
-				LinkInTrench(next, bThisIsTunnel: false, bnextITunnel: true);
+				LinkInTrench(next, bThisIsTunnel: false, bNextIsTunnel: true);
 				next.MakeTunnelEntry(bExit: true);
 				if (bForceDefaultTrackCost)
 				{
@@ -414,7 +414,7 @@ public class CrossSection
 				}
 				break;
 			case CrossSectionType.Tunnel:
-				LinkInTrench(next, bThisIsTunnel: false, bnextITunnel: true);
+				LinkInTrench(next, bThisIsTunnel: false, bNextIsTunnel: true);
 				next.MakeTunnelEntry(bExit: true);
 				if (bForceDefaultTrackCost)
 				{
@@ -482,7 +482,7 @@ public class CrossSection
 				}
 				break;
 			case CrossSectionType.Tunnel:
-				LinkInTrench(next, bThisIsTunnel: false, bnextITunnel: true);
+				LinkInTrench(next, bThisIsTunnel: false, bNextIsTunnel: true);
 				next.MakeTunnelEntry(bExit: true);
 				ComputeCostAndFillForGroundSegment();
 				break;
@@ -551,7 +551,7 @@ public class CrossSection
 		mCustomMeshVerticalCut.AddQuadrangle(V5, next.V5, next.V6, V6);
 	}
 
-	private void LinkInTrench(CrossSection next, bool bThisIsTunnel = false, bool bnextITunnel = false)
+	private void LinkInTrench(CrossSection next, bool bThisIsTunnel = false, bool bNextIsTunnel = false)
 	{
 		mCustomMeshTrack.AddQuadrangle(R1, next.R1, next.R2, R2);
 		mCustomMeshTrack.AddQuadrangle(S1, next.S1, next.S2, S2);
@@ -665,25 +665,25 @@ public class CrossSection
 
 	private void ComputeCostAndFillForTunnelSegment()
 	{
-		mfCost = 0.3f;
-		mfGeneratedFill = 0.1f;
+		mfCost = BASE_COST_TUNNEL_SEGMENT;
+		mfGeneratedFill = FILL_QUANTITY_TUNNEL;
 	}
 
 	private void ComputeCostAndFillForGroundSegment()
 	{
-		mfCost = 0.02f + mfElevationOverTerrain * mfElevationOverTerrain * 0.02f;
-		mfGeneratedFill = (0f - Mathf.Abs(mfElevationOverTerrain)) * mfElevationOverTerrain * 20f;
+		mfCost = BASE_COST_GROUND_SEGMENT + mfElevationOverTerrain * mfElevationOverTerrain * GROUND_ELEVATION_COST_FACTOR;
+		mfGeneratedFill = -Mathf.Abs(mfElevationOverTerrain) * mfElevationOverTerrain * FILL_FACTOR_GROUND;
 	}
 
 	private void ComputeCostAndFillForViaductSegment()
 	{
-		mfCost = 0.05f + mfElevationOverTerrain * 0.05f;
+		mfCost = BASE_COST_VIADUCT_SEGMENT + mfElevationOverTerrain * BRIDGE_ELEVATION_COST_FACTOR;
 		mfGeneratedFill = 0f;
 	}
 
 	private void ComputeCostAndFillForViaductDenseSegment()
 	{
-		mfCost = 2f * (0.05f + mfElevationOverTerrain * 0.05f);
+		mfCost = VIADUCT_CITY_FACTOR * (BASE_COST_VIADUCT_SEGMENT + mfElevationOverTerrain * BRIDGE_ELEVATION_COST_FACTOR);
 		mfGeneratedFill = 0f;
 	}
 
