@@ -36,11 +36,11 @@ public class CustomMesh
 
 	// Puts the mesh on the object's MeshFilter (refilling the Mesh already there, so that colliders using it follow),
 	// the material on its MeshRenderer, and makes its MeshCollider (added if missing) use the mesh.
-	public void AttachMeshTo(GameObject zeObject, Material material)
+	public void AttachMeshTo(GameObject meshObject, Material material)
 	{
-		MeshFilter filter = zeObject.GetComponent<MeshFilter>();
+		MeshFilter filter = meshObject.GetComponent<MeshFilter>();
 		if (filter == null)
-			filter = zeObject.AddComponent<MeshFilter>();
+			filter = meshObject.AddComponent<MeshFilter>();
 
 		mMesh = filter.sharedMesh;
 		if (mMesh == null)
@@ -70,21 +70,21 @@ public class CustomMesh
 		mMesh.RecalculateNormals();
 		mMesh.RecalculateBounds();
 
-		MeshRenderer meshRenderer = zeObject.GetComponent<MeshRenderer>();
+		MeshRenderer meshRenderer = meshObject.GetComponent<MeshRenderer>();
 		if (meshRenderer == null)
-			meshRenderer = zeObject.AddComponent<MeshRenderer>();
+			meshRenderer = meshObject.AddComponent<MeshRenderer>();
 		if (material != null)
 			meshRenderer.material = material;
 
-		AddMeshCollider(zeObject);
+		AddMeshCollider(meshObject);
 	}
 
 	// Makes the object's MeshCollider use the mesh made by AttachMeshTo
-	public void AddMeshCollider(GameObject zeObject)
+	public void AddMeshCollider(GameObject meshObject)
 	{
-		MeshCollider meshCollider = zeObject.GetComponent<MeshCollider>();
+		MeshCollider meshCollider = meshObject.GetComponent<MeshCollider>();
 		if (meshCollider == null)
-			meshCollider = zeObject.AddComponent<MeshCollider>();
+			meshCollider = meshObject.AddComponent<MeshCollider>();
 		meshCollider.sharedMesh = null; // Unity only rereads a mesh assigned anew
 		meshCollider.sharedMesh = mMesh;
 	}

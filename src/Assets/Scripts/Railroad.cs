@@ -95,7 +95,7 @@ public class Railroad : Singleton<Railroad>
     private float END_STIFFNESS = 1;
     private float DRAG_SMOOTHING_FACTOR = 20;
     private int VERTICAL_SMOOTHING_ITERATIONS = 10;
-    private float MIN_ELECATION_OVER_RIVER = 0.05f;
+    private float MIN_ELEVATION_OVER_RIVER = 0.05f;
     private float INITIAL_TRACK_ELEVATION = 0.02f;
     private float MIN_INTERSECTION_RIVER = 30;
     private float MIN_INTERSECTION_ROAD = 30;
@@ -577,15 +577,15 @@ public class Railroad : Singleton<Railroad>
         
         // Building meshes
         float fArcLength = 0;
-        float fLastSlope = mCurve01_TrackOverTerrain.Evaluate(0) + mCurve01_TerrainOverMSL.Evaluate(0);
+        float fLastRailAltitudeOverMSL = mCurve01_TrackOverTerrain.Evaluate(0) + mCurve01_TerrainOverMSL.Evaluate(0);
         Vector3 vLastDirection = CurveDirection(0);
 
         mCurveArcLength_SpeedLimit = new AnimationCurve();
-        float fSectionLenth = mfTotalArcLength / iNumberOfSegments;
+        float fSectionLength = mfTotalArcLength / iNumberOfSegments;
 
         Vector3 vLastPointOnCurve = CurvePoint(0);
         float fAmountOfMaterialMovedFromLandscape = 0;
-        float fCoutructionCost = 0;
+        float fConstructionCost = 0;
         mCurve01_CumulatedTrackCost = new AnimationCurve();
         mvCostsSigns = new List<Vector3>();
 
@@ -667,23 +667,23 @@ public class Railroad : Singleton<Railroad>
                     oldLastInterval.mSuccessor = xLastInterval;
 
                     bool bCreateTransition = false;
-                    float fSldierPositionArcLength = 0;
+                    float fSliderPositionArcLength = 0;
 
                     switch (iCurrentZone)
                     {
-                        case +3: bCreateTransition = false; fSldierPositionArcLength = 0; break;
-                        case +2: bCreateTransition = (oldLastInterval.miZone == +1); fSldierPositionArcLength = 0; break;
-                        case +1: bCreateTransition = (oldLastInterval.miZone == +2); fSldierPositionArcLength = fSectionLenth; break;
-                        case 0: bCreateTransition = false; fSldierPositionArcLength = 0; break;
-                        case -1: bCreateTransition = false; fSldierPositionArcLength = 0; break; // -1 -> between 0 and -0.1
-                        case -2: bCreateTransition = (oldLastInterval.miZone == -3); fSldierPositionArcLength = 0; break;
-                        case -3: bCreateTransition = (oldLastInterval.miZone == -2); fSldierPositionArcLength = fSectionLenth; break;
-                        case -4: bCreateTransition = false; fSldierPositionArcLength = 0; break;
+                        case +3: bCreateTransition = false; fSliderPositionArcLength = 0; break;
+                        case +2: bCreateTransition = (oldLastInterval.miZone == +1); fSliderPositionArcLength = 0; break;
+                        case +1: bCreateTransition = (oldLastInterval.miZone == +2); fSliderPositionArcLength = fSectionLength; break;
+                        case 0: bCreateTransition = false; fSliderPositionArcLength = 0; break;
+                        case -1: bCreateTransition = false; fSliderPositionArcLength = 0; break; // -1 -> between 0 and -0.1
+                        case -2: bCreateTransition = (oldLastInterval.miZone == -3); fSliderPositionArcLength = 0; break;
+                        case -3: bCreateTransition = (oldLastInterval.miZone == -2); fSliderPositionArcLength = fSectionLength; break;
+                        case -4: bCreateTransition = false; fSliderPositionArcLength = 0; break;
                     }
 
                     if (bCreateTransition)
                     {
-                        oldLastInterval.CreateSlider(mTransitionSliderPrefab, fSldierPositionArcLength);
+                        oldLastInterval.CreateSlider(mTransitionSliderPrefab, fSliderPositionArcLength);
                         if (iCurrentZone < 0)
                         {
                             bUnderground = true;
@@ -712,7 +712,6 @@ public class Railroad : Singleton<Railroad>
 
         vLastPointOnCurve = CurvePoint(0);
         fArcLength = 0;
-        fArcLength = 0;
         Vector3 vStartPointOnCurve = CurvePoint(0);
         float fLastAltitude = vStartPointOnCurve.y;
         int iCurrentInterval = 0;
@@ -722,7 +721,7 @@ public class Railroad : Singleton<Railroad>
         int iObstacleSection = 0;
         bool bInObstacle = false;
 
-        // Vars for curvature/slope seleption - warning signs management
+        // Vars for curvature/slope selection - warning signs management
         bool bCurveOnWatch = false;
         bool bSlopeOnWatch = false;
         float fMaximumSlopeOnWatch = 0;
@@ -766,7 +765,7 @@ public class Railroad : Singleton<Railroad>
                 {
                     // We're not until an obstacle starts
                     ObstacleSection xObstacleSection = Singleton<Architect>.Instance.ObstacleSections[iObstacleSection];
-                    if (fArcLength + fSectionLenth > xObstacleSection.mfArcLengthStart)
+                    if (fArcLength + fSectionLength > xObstacleSection.mfArcLengthStart)
                     {
                         // an obstacle start has been reached
                         if (xObstacleSection.mPlan != null)
@@ -817,9 +816,9 @@ public class Railroad : Singleton<Railroad>
             aCrossSection.Add(newCrossSection);
 
             // Checking for obstacles... pick boolean flags
-            float fSlope = Mathf.Abs(fRailAltitudeOverMSL - fLastSlope) / fSectionLenth;
+            float fSlope = Mathf.Abs(fRailAltitudeOverMSL - fLastRailAltitudeOverMSL) / fSectionLength;
             Vector3 vDirection = CurveDirection(fArcLength);
-            float fCurvature = Vector3.Angle(vLastDirection, vDirection) / fSectionLenth;
+            float fCurvature = Vector3.Angle(vLastDirection, vDirection) / fSectionLength;
 
             float fSlopeRedness = mSlopeToRedness.Evaluate(fSlope);
             float fCurvatureBlueness = mCurvatureToBlueness.Evaluate(fCurvature);
@@ -935,12 +934,11 @@ public class Railroad : Singleton<Railroad>
             }
 
             // Prepare next section
-            fArcLength += fSectionLenth;
-            fLastSlope = fRailAltitudeOverMSL;
+            fArcLength += fSectionLength;
+            fLastRailAltitudeOverMSL = fRailAltitudeOverMSL;
             vLastDirection = vDirection;
             vLastPointOnCurve = vPointOnCurve;
             fLastAltitude = vPointOnCurve.y;
-            vLastDirection = vDirection;
 
             // Linking mesh sections
             if (lastSection != null)
@@ -962,15 +960,15 @@ public class Railroad : Singleton<Railroad>
                     {
                         lastSection.LinkTo(newCrossSection, bForceDefaultTrackCost);
                         fAmountOfMaterialMovedFromLandscape += lastSection.GeneratedFill;
-                        float temp_fCoutructionCost = fCoutructionCost;
-                        fCoutructionCost += lastSection.Cost;
+                        float fPreviousConstructionCost = fConstructionCost;
+                        fConstructionCost += lastSection.Cost;
 
-                        if (Mathf.RoundToInt(temp_fCoutructionCost) < Mathf.RoundToInt(fCoutructionCost))
+                        if (Mathf.RoundToInt(fPreviousConstructionCost) < Mathf.RoundToInt(fConstructionCost))
                         {
                             mvCostsSigns.Add(vPointOnCurve);
                         }
 
-                        mCurve01_CumulatedTrackCost.AddKey(fArcLength / mfTotalArcLength, fCoutructionCost);
+                        mCurve01_CumulatedTrackCost.AddKey(fArcLength / mfTotalArcLength, fConstructionCost);
                     }
                 }
             }
@@ -1007,7 +1005,7 @@ public class Railroad : Singleton<Railroad>
         }
 
         MakeCurvePiecewiseLinear(ref mCurve01_CumulatedTrackCost);
-        Singleton<SimpleEvaluator>.Instance.ConstructionCost = fCoutructionCost;
+        Singleton<SimpleEvaluator>.Instance.ConstructionCost = fConstructionCost;
         Singleton<SimpleEvaluator>.Instance.GeneratedFill = fAmountOfMaterialMovedFromLandscape;
 
         // Mesh objects
@@ -1036,7 +1034,7 @@ public class Railroad : Singleton<Railroad>
         if ((iFlagField & DO_CUT_LANDSCAPE_IN_TWO) != 0 && !bPreviewMode)
         {
 
-            CustomMeshInterlinked mLandscapeToDecompose = new CustomMeshInterlinked(mLandscapeMesh);
+            CustomMeshInterlinked landscapeToDecompose = new CustomMeshInterlinked(mLandscapeMesh);
 
             // Extend polygon further over the boundaries of the scene
             Vector3 vFirstPoint = laPolygonToCut[0];
@@ -1049,9 +1047,9 @@ public class Railroad : Singleton<Railroad>
             laPolygonToCut.Add(new Vector3(vFirstPoint.x - 2 * TRACK_HALF_WIDTH, 0, 100));
             laPolygonToCut.Add(vFirstPoint - 2 * TRACK_HALF_WIDTH * Vector3.right);
 
-            XZPolygon adjustedPolygon = mLandscapeToDecompose.FitIntoBoundingBox(new XZPolygon(laPolygonToCut));
+            XZPolygon adjustedPolygon = landscapeToDecompose.FitIntoBoundingBox(new XZPolygon(laPolygonToCut));
 
-            mLandscapeToDecompose.PunchOutAndInitialize(this, adjustedPolygon, true, mLandscape_West, "Landscape_West", "Terrain", mLandscapeToDecompose, mLandscapeMaterial, true);
+            landscapeToDecompose.PunchOutAndInitialize(this, adjustedPolygon, true, mLandscape_West, "Landscape_West", "Terrain", landscapeToDecompose, mLandscapeMaterial, true);
 
             Singleton<IngameInterface>.Instance.mRootLandscapeObjects.BroadcastMessage("OnNewLandscapePolygonComputed", adjustedPolygon);
         }
@@ -1134,23 +1132,23 @@ public class Railroad : Singleton<Railroad>
     }
 
     //##################################################################################################################
-    private void InitializeMeshObject(ref GameObject zeObject, string strName, string strLayer, CustomMesh customMesh, Material material, bool bCollider)
+    private void InitializeMeshObject(ref GameObject meshObject, string strName, string strLayer, CustomMesh customMesh, Material material, bool bCollider)
     {
 
-        if (zeObject == null)
+        if (meshObject == null)
         {
-            zeObject = new GameObject(strName);
-            zeObject.transform.parent = transform;
-            zeObject.transform.localPosition = Vector3.zero;
-            zeObject.transform.localScale = Vector3.one;
+            meshObject = new GameObject(strName);
+            meshObject.transform.parent = transform;
+            meshObject.transform.localPosition = Vector3.zero;
+            meshObject.transform.localScale = Vector3.one;
 
-            zeObject.layer = LayerMask.NameToLayer(strLayer);
+            meshObject.layer = LayerMask.NameToLayer(strLayer);
         }
 
-        customMesh.AttachMeshTo(zeObject, material);
+        customMesh.AttachMeshTo(meshObject, material);
 
         if (bCollider)
-            customMesh.AddMeshCollider(zeObject);
+            customMesh.AddMeshCollider(meshObject);
     }
     //##################################################################################################################
     public void CheckForObstacles()
@@ -1158,7 +1156,7 @@ public class Railroad : Singleton<Railroad>
 
         // watch for obstacles above seas, and adjust CrossSectionType accordingly
         bool bCrossesSea = false;
-        bool bTooSharpAngleRain = false;
+        bool bTooSharpAngleRiver = false;
         bool bTooSharpAngleRoad = false;
 
         mlAngleWarningPoints = new List<Vector3>();
@@ -1227,7 +1225,7 @@ public class Railroad : Singleton<Railroad>
                 switch (lastObstacleTemp)
                 {
                     case ObstacleType.OverRoad: if (fAngle < MIN_INTERSECTION_ROAD) { bTooSharpAngleRoad = true; newObstacleSection.mbSmallAngleWarning = true; mlAngleWarningPoints.Add(newObstacleSection.mvCenter); } break;
-                    case ObstacleType.OverRiver: if (fAngle < MIN_INTERSECTION_RIVER) { bTooSharpAngleRain = true; newObstacleSection.mbSmallAngleWarning = true; mlAngleWarningPoints.Add(newObstacleSection.mvCenter); } break;
+                    case ObstacleType.OverRiver: if (fAngle < MIN_INTERSECTION_RIVER) { bTooSharpAngleRiver = true; newObstacleSection.mbSmallAngleWarning = true; mlAngleWarningPoints.Add(newObstacleSection.mvCenter); } break;
 
                     default: break;
                 }
@@ -1258,7 +1256,7 @@ public class Railroad : Singleton<Railroad>
         }
         Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.CrossesSea, bCrossesSea);
         Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.SmallAngleRoad, bTooSharpAngleRoad);
-        Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.SmallAngleRiver, bTooSharpAngleRain);
+        Singleton<SimpleEvaluator>.Instance.SetProblem(SimpleEvaluator.ProblemType.SmallAngleRiver, bTooSharpAngleRiver);
         Singleton<Architect>.Instance.CountStructures();
     }
 
@@ -1422,8 +1420,8 @@ public class Railroad : Singleton<Railroad>
         if (fDeltaElevationToApply != 0) // the track elevation is to be changed
         {
             // Correspoding additional track height should not be extrapolated in a quadratic manner...
-            float fTransitionWith = 0.4f;
-            float fDistanceAsArcParameter = fTransitionWith / mfTotalArcLength;
+            float fTransitionWidth = 0.4f;
+            float fDistanceAsArcParameter = fTransitionWidth / mfTotalArcLength;
 
             bool bHasActuallyBeenChanged = false;
             for (int i = 0; i < mCurve01_CorrectionsDueToStructures.length; i++)
@@ -1612,11 +1610,11 @@ public class Railroad : Singleton<Railroad>
         float fDraggedPointArcLength = ArcLengthOfNearestPointTo(vClickedPoint);
         mlAngleWarningPoints = new List<Vector3>();
 
-        float fBubleRadius = BUBBLE_RADIUS;
+        float fBubbleRadius = BUBBLE_RADIUS;
         if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
         {
             mbShiftDrag = true;
-            fBubleRadius = SHIFT_BUBBLE_RADIUS;
+            fBubbleRadius = SHIFT_BUBBLE_RADIUS;
         }
         else
         {
@@ -1630,7 +1628,7 @@ public class Railroad : Singleton<Railroad>
             for (float t = 0; t <= 1; t += 0.01f)
             {
                 float fDistanceToDraggedPoint = Mathf.Abs(t * mfTotalArcLength - fDraggedPointArcLength);
-                float fWeight = BubbleFunction(fDistanceToDraggedPoint / fBubleRadius);
+                float fWeight = BubbleFunction(fDistanceToDraggedPoint / fBubbleRadius);
 
                 // Control of piecewise start and end
                 float fShortestDistanceToEndpoint = Mathf.Min(t * mfTotalArcLength, (1 - t) * mfTotalArcLength);
@@ -1662,13 +1660,13 @@ public class Railroad : Singleton<Railroad>
             {
                 Waypoint point = maWaypoints[i];
                 float fDistanceToDraggedPoint = Mathf.Abs(point.mfArcLengthLocation - fDraggedPointArcLength);
-                float fWeight = BubbleFunction(fDistanceToDraggedPoint / fBubleRadius);
+                float fWeight = BubbleFunction(fDistanceToDraggedPoint / fBubbleRadius);
 
                 // Control of piecewise start and end
-                float layer = Mathf.Min(point.mfArcLengthLocation, mfTotalArcLength - point.mfArcLengthLocation);
-                if (layer <= END_STIFFNESS)
+                float fShortestDistanceToEndpoint = Mathf.Min(point.mfArcLengthLocation, mfTotalArcLength - point.mfArcLengthLocation);
+                if (fShortestDistanceToEndpoint <= END_STIFFNESS)
                 {
-                    fWeight = Mathf.Min(fWeight, layer / END_STIFFNESS);
+                    fWeight = Mathf.Min(fWeight, fShortestDistanceToEndpoint / END_STIFFNESS);
                 }
 
                 point.DEBUG_MESSAGE = "fDistance= Abs(" + point.mfArcLengthLocation + "-" + fDraggedPointArcLength + ") = " + fDistanceToDraggedPoint;
@@ -1861,10 +1859,10 @@ public class Railroad : Singleton<Railroad>
         Ray cursorRay = Camera.main.ScreenPointToRay(Input.mousePosition);
 
 
-        var my_interval = new Vector3(Camera.main.transform.position.x - vBasePoint.x,
-                                      0,
-                                      Camera.main.transform.position.z - vBasePoint.z);
-        Plane plane = new Plane(my_interval.normalized, vBasePoint);
+        var vToCamera = new Vector3(Camera.main.transform.position.x - vBasePoint.x,
+                                    0,
+                                    Camera.main.transform.position.z - vBasePoint.z);
+        Plane plane = new Plane(vToCamera.normalized, vBasePoint);
 
         float fDistance;
         if (plane.Raycast(cursorRay, out fDistance))
@@ -1899,16 +1897,16 @@ public class Railroad : Singleton<Railroad>
     {
         vPosition.y = 0;
 
-        float fBestSquaredDistance = Mathf.Infinity;
+        float fBestDistance = Mathf.Infinity;
         int iWaypointClosestIndex = -1;
         for (int i = 0; i < maWaypoints.Length; i++)
         {
             Vector3 vWaypointPosition = maWaypoints[i].transform.position;
             vWaypointPosition.y = 0;
-            float fSquaredDistance = (vPosition - vWaypointPosition).magnitude;
-            if (fBestSquaredDistance > fSquaredDistance)
+            float fDistance = (vPosition - vWaypointPosition).magnitude;
+            if (fBestDistance > fDistance)
             {
-                fBestSquaredDistance = fSquaredDistance;
+                fBestDistance = fDistance;
                 iWaypointClosestIndex = i;
             }
         }
@@ -1966,9 +1964,9 @@ public class Railroad : Singleton<Railroad>
         float fAlongTrackDistance = Vector3.Dot(vPosition - vClosestWaypointPosition, (vDirection - vClosestWaypointPosition).normalized);
 
         float fDirectionFactor = bForwardDirection ? 1 : -1;
-        float fArcLenghtCorrespondingToWaypoint = ArcLengthCorrespondingToWaypoint(iWaypointClosestIndex);
+        float fArcLengthCorrespondingToWaypoint = ArcLengthCorrespondingToWaypoint(iWaypointClosestIndex);
 
-        return fArcLenghtCorrespondingToWaypoint + fDirectionFactor * fAlongTrackDistance;
+        return fArcLengthCorrespondingToWaypoint + fDirectionFactor * fAlongTrackDistance;
     }
 
     //##################################################################################################################
