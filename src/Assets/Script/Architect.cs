@@ -610,7 +610,7 @@ public class Architect : Singleton<Architect>
         obstacleSection.mPlan            = maStructurePlans[iPlanIndex];
         obstacleSection.mAdequacy = adequacy;
 
-        Singleton<Railroad>.Instance.BuildTrack(4);
+        Singleton<Railroad>.Instance.BuildTrack(Railroad.DO_APPLY_STRUCTURES);
 
         DeleteAllOldEngineeringStructures();
         BuildAllEngineeringStructures();

@@ -531,7 +531,7 @@ public class IngameInterface : Singleton<IngameInterface>
 
 							case InputMode.Dig:
 								mInputMode = InputMode.Calculating;
-								Singleton<Railroad>.Instance.BuildTrack(5);
+								Singleton<Railroad>.Instance.BuildTrack(Railroad.DO_CUT_LANDSCAPE_IN_TWO | Railroad.DO_APPLY_STRUCTURES);
 								break;
 
 							case InputMode.Structures:
