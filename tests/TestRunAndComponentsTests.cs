@@ -244,7 +244,7 @@ slot Text = A new square.";
     }
 
     [Fact]
-    public void ZoomCamRendersIntoItsTextureAndIsOnOnlyBetweenActivateForAndDectivate()
+    public void ZoomCamRendersIntoItsTextureAndIsOnOnlyBetweenActivateForAndDeactivate()
     {
         Host.Reset();
         GameObject rig = new GameObject("ZoomCamRig");
@@ -269,7 +269,7 @@ slot Text = A new square.";
         Assert.Equal(new Vector3(2, 0.5f, -1), rig.transform.position);
         Assert.Equal(new Vector3(2, 1.5f, -2.5f), cam.transform.position);
 
-        zoomCam.Dectivate();
+        zoomCam.Deactivate();
         Host.Frame();
         Assert.False(camera.enabled);
     }

@@ -301,7 +301,7 @@ public class Architect : Singleton<Architect>
 							if (GUILayout.Button(Localized.Text("#architect.close", "blue")))
 							{
 								mSelectedObstacleSection = null;
-								mZoomCam.Dectivate();
+								mZoomCam.Deactivate();
 								Singleton<Djinn>.Instance.Disappear();
 							}
 							if (GUILayout.Button(Localized.Text("#architect.structures", "blue")))
@@ -445,7 +445,7 @@ public class Architect : Singleton<Architect>
 								if (GUILayout.Button(Localized.Text("#architect.close", "blue")))
 								{
 									mSelectedObstacleSection = null;
-									mZoomCam.Dectivate();
+									mZoomCam.Deactivate();
 									Singleton<Djinn>.Instance.Disappear();
 								}
 		
@@ -463,7 +463,7 @@ public class Architect : Singleton<Architect>
 										default:
 											OnStructureSelected(mSelectedObstacleSection, iScrollPosition, adequacy);
 											mSelectedObstacleSection = null;
-											mZoomCam.Dectivate();
+											mZoomCam.Deactivate();
 											Singleton<Djinn>.Instance.Disappear();
 											break;
 									}
@@ -574,7 +574,7 @@ public class Architect : Singleton<Architect>
 									OnStructureSelected(mSelectedObstacleSection, iDisplayedStructure, adequacyNeeded);
 									mWindowState = StructureWindowState.None;
 									mSelectedObstacleSection = null;
-									mZoomCam.Dectivate();
+									mZoomCam.Deactivate();
 									Singleton<Djinn>.Instance.Disappear();
 								}
 							GUILayout.EndHorizontal();

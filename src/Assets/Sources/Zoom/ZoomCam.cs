@@ -20,7 +20,7 @@ public class ZoomCam : MonoBehaviour {
         camera.enabled = true;
     }
 
-    public void Dectivate() {
+    public void Deactivate() {
         camera.enabled = false;
     }
 }
