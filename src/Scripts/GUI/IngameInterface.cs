@@ -47,7 +47,7 @@ public class IngameInterface : Singleton<IngameInterface>
 	// An array of labels for the 3 buttons
 	private string[] maLabels = new string[] { "#menu.game.move", "#menu.game.dig", "#menu.game.structures" }; 
 	
-	private bool[] maModeIsVirgin = new bool[] { true, true, true }; 						// This bool will be true while the user has performed no modification (moving rails) and will be false right after any change. It switches back to true when a haydiv is computed
+	private bool[] maModeIsVirgin = new bool[] { true, true, true }; 						// This bool will be true while the user has performed no modification (moving rails) and will be false right after any change. It switches back to true when the mode is undone
 
 	private readonly float PIVOT_SCROLL_LIMIT = 5f;		// How much can the camera pivot horizontally to see other parts of the terrain
 	private readonly float DIALOG_ZOOM = -1.5f;			// How much the camera zooms on a character when engaged in a dialog
@@ -511,10 +511,10 @@ public class IngameInterface : Singleton<IngameInterface>
 						}
 					}
 					
-					bool bTrue = (mode == mInputMode);
+					bool bIsCurrentMode = (mode == mInputMode);
 					GUIContent gcCurrent = new GUIContent(Localized.Text(maLabels[(int)mode], "blue"), maIcons[(int)mode]);
-					bool bIsPressed = GUILayout.Toggle(bTrue, gcCurrent, mSkin.FindStyle("BigFatToggleButton"));
-					if (!bTrue)
+					bool bIsPressed = GUILayout.Toggle(bIsCurrentMode, gcCurrent, mSkin.FindStyle("BigFatToggleButton"));
+					if (!bIsCurrentMode)
 					{
 						if (bIsPressed)
 						{
@@ -550,7 +550,7 @@ public class IngameInterface : Singleton<IngameInterface>
 
 					if (!maModeIsVirgin[(int)mode])
 					{
-						if (bTrue)
+						if (bIsCurrentMode)
 						{
 							if (GUILayout.Button(Localized.Text("#menu.game.undo." + (int)mode, "blue"), mSkin.FindStyle("UndoButton")))
 							{
@@ -675,8 +675,8 @@ public class IngameInterface : Singleton<IngameInterface>
 	{
 		Vector3 vScreenPosition = Camera.main.WorldToScreenPoint(vPoint);
 		vScreenPosition.y = Screen.height - vScreenPosition.y;
-		var size = new Rect(vScreenPosition.x-tSign.width/2, vScreenPosition.y-tSign.height/2, tSign.width, tSign.height);
-		GUI.DrawTexture(size, tSign);			
+		var rSign = new Rect(vScreenPosition.x-tSign.width/2, vScreenPosition.y-tSign.height/2, tSign.width, tSign.height);
+		GUI.DrawTexture(rSign, tSign);			
 	}
 	#region Interface events coming from the railroad interface and forwarded to the GUI for mode switching and additional textures
 	public void OnCalculatingFinished()
@@ -750,10 +750,10 @@ public class IngameInterface : Singleton<IngameInterface>
 	/// </summary>
 	public void DisplayTooltip(string strText)
 	{
-		Vector3 vCharacterHeadPosition = Input.mousePosition;
-		vCharacterHeadPosition.y = Screen.height - vCharacterHeadPosition.y + 100;
+		Vector3 vMousePosition = Input.mousePosition;
+		vMousePosition.y = Screen.height - vMousePosition.y + 100;
 		float fBubbleWidth = 900;
-		Rect rBubbleArea = new Rect(vCharacterHeadPosition.x-fBubbleWidth*0.5f, 0, fBubbleWidth, vCharacterHeadPosition.y);
+		Rect rBubbleArea = new Rect(vMousePosition.x-fBubbleWidth*0.5f, 0, fBubbleWidth, vMousePosition.y);
 
 		GUILayout.BeginArea(rBubbleArea);
 		GUILayout.FlexibleSpace();

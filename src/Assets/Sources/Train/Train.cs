@@ -103,12 +103,12 @@ public class Train : Singleton<Train> {
 
         Vector3 pos = Camera.main.WorldToScreenPoint(mTooltipPoint.transform.position);
         pos.y = Screen.height - pos.y;
-        int fSpeed = Mathf.RoundToInt(SPEED_DISPLAY_FACTOR * Singleton<Railroad>.Instance.TrainSpeed(mfPosition));
+        int iSpeed = Mathf.RoundToInt(SPEED_DISPLAY_FACTOR * Singleton<Railroad>.Instance.TrainSpeed(mfPosition));
         GUILayout.BeginArea(new Rect(pos.x - 50, pos.y - 100, 100, 100));
         GUILayout.FlexibleSpace();
         GUILayout.BeginHorizontal();
         GUILayout.FlexibleSpace();
-        GUILayout.Label(fSpeed + " km/h", Singleton<IngameInterface>.Instance.mSkin.FindStyle("SpeedLabel"));
+        GUILayout.Label(iSpeed + " km/h", Singleton<IngameInterface>.Instance.mSkin.FindStyle("SpeedLabel"));
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         GUILayout.EndArea();
