@@ -9,7 +9,7 @@ public class MoveAtAwake : MonoBehaviour
         GameObject newParent = GameObject.Find(mstrNewParentsName);
         if (newParent != null) 
         {
-            transform.parent = GameObject.Find(mstrNewParentsName).transform;
+            transform.parent = newParent.transform;
         }
         else 
         {
