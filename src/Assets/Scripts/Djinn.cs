@@ -10,7 +10,6 @@ public class Djinn : Singleton<Djinn>
 		Disappearing
 	}
 	
-	#pragma warning disable 0414
 	public enum DjinState
 	{
 		TutorialA0,
@@ -42,7 +41,6 @@ public class Djinn : Singleton<Djinn>
 		Structures,
 		Popup,
 	}
-	#pragma warning restore 0414
 	
 	public Texture2D mIllustrationMouseLeft;
 	public Texture2D mIllustrationMouseLeft_iOS;
