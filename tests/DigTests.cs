@@ -1,4 +1,4 @@
-// G6 Dig mode: the Dig button, vertical drags, tunnel/viaduct zones and their sliders, the dig tutorial, slopes, leaving.
+// Dig mode: the Dig button, vertical drags, tunnel/viaduct zones and their sliders, the dig tutorial, slopes, leaving.
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

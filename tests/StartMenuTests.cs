@@ -1,4 +1,4 @@
-// The start menu, loading and leaving (jobs M1 to M6, G12, C6), played through the program's own commands.
+// The start menu, loading and leaving, the text table and the singletons, played through the program's own commands.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,7 +33,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void M1_StartScreenShowsLogosButtonsVersionAndScrollingLandscape()
+    public void StartScreenShowsLogosButtonsVersionAndScrollingLandscape()
     {
         Play.StartMenu();
         Assert.True(Play.Shows("mLogos"));
@@ -54,7 +54,7 @@ public class StartMenuTests
     [Theory]
     [InlineData("Mentions légales", "MENTIONS LÉGALES")]
     [InlineData("Crédits", "CRÉDITS")]
-    public void M2_M3_TextScreenShowsVersionAndBackReturns(string strButton, string strTitle)
+    public void TextScreenShowsVersionAndBackReturns(string strButton, string strTitle)
     {
         Play.StartMenu();
         Play.Do("click " + strButton, "frames 1");
@@ -68,7 +68,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void M4_PlayShowsLoadingLoadsGame04AndKeepsTheSingletons()
+    public void PlayShowsLoadingLoadsGame04AndKeepsTheSingletons()
     {
         Play.StartMenu();
         Localized localized = Localized.Instance;
@@ -103,7 +103,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void M5_QuitEndsTheProgram()
+    public void QuitEndsTheProgram()
     {
         Play.StartMenu();
         string strOutput = RunProgram("click Quitter", "frames 5", "screen");
@@ -116,7 +116,7 @@ public class StartMenuTests
     [InlineData("#menu.play", "blue", "Jouer", false)]
     [InlineData("#no.such.key", "blue", "<Entry not found: #no.such.key>", true)]
     [InlineData("no key [here]<n>next", "red", "no key <b><color=red>here</color></b>\nnext", false)]
-    public void M6_LocalizedText(string strKey, string strColor, string strExpected, bool bWarns)
+    public void LocalizedText(string strKey, string strColor, string strExpected, bool bWarns)
     {
         Play.StartMenu();
         Assert.StartsWith(strExpected, Localized.Text(strKey, strColor));
@@ -126,7 +126,7 @@ public class StartMenuTests
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void G12_LeaveShowsLoadingBacksToStartMenuAndPlayWorksAgain(bool bSkipIntroduction)
+    public void LeaveShowsLoadingBacksToStartMenuAndPlayWorksAgain(bool bSkipIntroduction)
     {
         Play.Game();
         if (bSkipIntroduction)
@@ -150,7 +150,7 @@ public class StartMenuTests
     }
 
     [Fact]
-    public void C6_FirstInstanceStaysDuplicateObjectDestroyedInstanceFindsIt()
+    public void FirstInstanceStaysDuplicateObjectDestroyedInstanceFindsIt()
     {
         Play.StartMenu();
         Version first = null, duplicate = null, created = null, found = null, missing = null;

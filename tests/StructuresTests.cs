@@ -1,4 +1,4 @@
-// Structures (G7) and costs (G8): bubbles over the obstacles, the structure window, the Architect's rules.
+// Structures and costs: bubbles over the obstacles, the structure window, the Architect's rules.
 using System.Linq;
 using UnityEngine;
 using Xunit;

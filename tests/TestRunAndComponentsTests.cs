@@ -1,4 +1,4 @@
-// Issue 9: the test run (G9) and the components C1 to C5 of shared/JOBS.md.
+// The test run, and the game's smaller components.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// The track in Game04 (G1-G5, G10, G11, G13, C7) and its rules, played through the program's own commands.
+// The track in Game04 and its rules, played through the program's own commands.
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
