@@ -1211,11 +1211,12 @@ public class Railroad : Singleton<Railroad>
                 }
                 newObstacleSection.mvCenter += Vector3.up * 0.1f;
 
-                newObstacleSection.mOriginalCrossSectionType = (newObstacleSection.miCenterSegmentIndex + i) / 2 < mlCrossSectionTypesPerSegment.Count ? mlCrossSectionTypesPerSegment[(newObstacleSection.miCenterSegmentIndex + i) / 2] : CrossSectionType.Invalid;
+                int iCentralSegment = (newObstacleSection.miCenterSegmentIndex + i) / 2;
+                newObstacleSection.mOriginalCrossSectionType = iCentralSegment < mlCrossSectionTypesPerSegment.Count ? mlCrossSectionTypesPerSegment[iCentralSegment] : CrossSectionType.Invalid;
                 newObstacleSection.mfElevationOverTerrain = fRailAltitudeOverTerrain;
 
                 // Average segment information
-                newObstacleSection.miCenterSegmentIndex = (newObstacleSection.miCenterSegmentIndex + i) / 2;
+                newObstacleSection.miCenterSegmentIndex = iCentralSegment;
                 newObstacleSection.mvObstacleNormal = (newObstacleSection.mvObstacleNormal + vCurvePointNormal) * 0.5f;
 
                 // determine angle of obstacle
